@@ -232,9 +232,9 @@ namespace App
             {
                 result.SetPropertyItem(item);
             }
-            // Clearing happens before LockBits, so only the margins keep the background colour
-            // once the copy below overwrites the interior. Indexed formats fail here, since
-            // Graphics.FromImage rejects them.
+            // Clearing happens before LockBits, and the lock is ReadWrite so the cleared pixels are
+            // read in. Only the margins keep the background colour once the copy below overwrites
+            // the interior. Indexed formats fail here, since Graphics.FromImage rejects them.
             Graphics graphics = Graphics.FromImage(result);
             graphics.Clear(background);
             graphics.Dispose();
@@ -243,7 +243,7 @@ namespace App
                 ImageLockMode.ReadOnly, source.PixelFormat);
             System.Drawing.Imaging.BitmapData resultData = result.LockBits(
                 new Rectangle(0, 0, result.Width, result.Height),
-                ImageLockMode.WriteOnly, result.PixelFormat);
+                ImageLockMode.ReadWrite, result.PixelFormat);
             unsafe
             {
                 switch (source.PixelFormat)
@@ -321,20 +321,24 @@ namespace App
             ApplyConvolution(bitmap, cFilter);
         }
 
-        public static void ConvertPixelFormat(Bitmap bitmap, System.Drawing.Imaging.PixelFormat format)
+        /// <summary>
+        /// Returns a new bitmap in the given format with the source drawn into it. The source is
+        /// left as it was, and indexed formats fail, since Graphics.FromImage rejects them.
+        /// </summary>
+        public static Bitmap ConvertPixelFormat(Bitmap bitmap, System.Drawing.Imaging.PixelFormat format)
         {
             if (bitmap == null)
             {
-                return;
+                return null;
             }
             int width = bitmap.Width;
             int height = bitmap.Height;
-            System.Drawing.Imaging.BitmapData data = bitmap.LockBits(
-                new Rectangle(0, 0, width, height),
-                ImageLockMode.ReadWrite,
-                bitmap.PixelFormat);
-            data.PixelFormat = PixelFormat.Format32bppArgb;
-            bitmap.UnlockBits(data);
+            Bitmap result = new Bitmap(width, height, format);
+            result.SetResolution(bitmap.HorizontalResolution, bitmap.VerticalResolution);
+            Graphics graphics = Graphics.FromImage(result);
+            graphics.DrawImage(bitmap, 0, 0, width, height);
+            graphics.Dispose();
+            return result;
         }
 
         /// <summary>
@@ -742,6 +746,24 @@ namespace App
         public ColorCache Cache;
 
         private byte[] levelMasks;
+
+        /// <summary>
+        /// Level 0 reads the top bit of each channel (0x80) and each deeper level the next bit
+        /// down. Leaves sit at maxDepth, and each inner level keeps its own list of reducible nodes.
+        /// </summary>
+        public OctreeQuantizer(int maxColors, int maxDepth)
+        {
+            this.maxColors = maxColors;
+            this.maxDepth = maxDepth;
+            root = new OctreeNode();
+            reducibleNodes = new OctreeNode[maxDepth];
+            levelMasks = new byte[maxDepth];
+            for (int level = 0; level < maxDepth; level++)
+            {
+                levelMasks[level] = (byte)(0x80 >> level);
+            }
+            Cache = new ColorCache();
+        }
 
         /// <summary>
         /// Descends one level per channel bit, red weighted 4, green 2 and blue 1, giving a child
