@@ -757,6 +757,7 @@ namespace App
             this.maxDepth = maxDepth;
             root = new OctreeNode();
             reducibleNodes = new OctreeNode[maxDepth];
+            reducibleNodes[0] = root;
             levelMasks = new byte[maxDepth];
             for (int level = 0; level < maxDepth; level++)
             {
@@ -775,7 +776,7 @@ namespace App
             int shift = 0;
             int level = 0;
             OctreeNode node = root;
-            do
+            while (!node.IsLeaf)
             {
                 shift = 7 - level;
                 index = ((red & levelMasks[level]) >> shift << 2 | (green & levelMasks[level]) >> shift << 1 |
@@ -802,7 +803,7 @@ namespace App
                 {
                     node = node.Children[index];
                 }
-            } while (!node.IsLeaf);
+            }
             // Sums rather than averages are kept so that merged nodes average all their pixels
             // exactly.
             node.PixelCount++;

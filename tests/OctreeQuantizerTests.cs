@@ -39,6 +39,28 @@ namespace App.Tests
         }
 
         [Fact]
+        public void FewerThanEightColorsMergesTheRoot()
+        {
+            OctreeQuantizer quantizer = new OctreeQuantizer(4, 8);
+            Color[] colours = new Color[9];
+            for (int corner = 0; corner < 8; corner++)
+            {
+                colours[corner] = Color.FromArgb((corner & 4) == 0 ? 0 : 255, (corner & 2) == 0 ? 0 : 255, (corner & 1) == 0 ? 0 : 255);
+            }
+            colours[8] = Color.FromArgb(100, 150, 200);
+            foreach (Color colour in colours)
+            {
+                quantizer.AddColor(colour.R, colour.G, colour.B);
+            }
+            Color[] table = quantizer.GetColorTable2();
+            Assert.InRange(table.Length, 1, 4);
+            foreach (Color colour in colours)
+            {
+                Assert.InRange(quantizer.GetPaletteIndex(colour.R, colour.G, colour.B), 0, table.Length - 1);
+            }
+        }
+
+        [Fact]
         public void UnseenColourMapsToNearestEntryThroughTheCache()
         {
             OctreeQuantizer quantizer = new OctreeQuantizer(256, 8);
