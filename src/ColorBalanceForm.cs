@@ -78,6 +78,10 @@ namespace App
     {
      components.Dispose();
     }
+    if (BMPimage != null)
+     BMPimage.Dispose();
+    if (BMPafter != null)
+     BMPafter.Dispose();
    }
    base.Dispose( disposing );
   }

@@ -67,6 +67,8 @@ namespace App {
             // Required for Windows Form Designer support
             //
             InitializeComponent();
+            components = new System.ComponentModel.Container();
+            components.Add(MyToolTip);
 
             //Initialize combo box data
             cmbUnit.Items.Add(DimensionUnit.Pixel);
@@ -129,6 +131,7 @@ namespace App {
             // 
             // btnCancel
             // 
+            this.btnCancel.CausesValidation = false;
             this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.FlatStyle = System.Windows.Forms.FlatStyle.System;
             this.btnCancel.Location = new System.Drawing.Point(304, 41);
@@ -421,6 +424,9 @@ namespace App {
                 // need this to verify new width and height
                 _Ratio = float.Parse(txtWidth.Text) / float.Parse(txtHeight.Text);
             } catch(Exception ex) {
+                // Code-set selections do not raise SelectionChangeCommitted, so this puts the
+                // combo back on the unit of the text without re-entering the handler.
+                cmbUnit.SelectedItem=_DimUnit;
                 MessageBox.Show(ex.Message);
             }
         }

@@ -41,6 +41,16 @@ namespace App.Tests
                 Raise(dialog, "OnWidthKeyUp");
                 Assert.Equal("600", Find<TextBox>(dialog, "txtHeight").Text);
                 Assert.Equal(600, dialog.PixelHeight);
+
+                // A failed conversion puts the combo back on the unit of the text, so rounding
+                // stays in pixels.
+                Find<TextBox>(dialog, "txtWidth").Text = "";
+                Find<ComboBox>(dialog, "cmbUnit").SelectedIndex = 1;
+                RaiseAndCloseMessage(dialog, "OnUnitChanged");
+                Assert.Equal(0, Find<ComboBox>(dialog, "cmbUnit").SelectedIndex);
+                Find<TextBox>(dialog, "txtWidth").Text = "801";
+                Raise(dialog, "OnWidthKeyUp");
+                Assert.Equal("601", Find<TextBox>(dialog, "txtHeight").Text);
             }
         }
 
@@ -76,6 +86,29 @@ namespace App.Tests
         {
             form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(form, new object[] { form, null });
+        }
+
+        /// <summary>
+        /// Raises a handler that shows a message box, and closes the box once it is up.
+        /// </summary>
+        private static void RaiseAndCloseMessage(Form form, string handler)
+        {
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form open in Application.OpenForms)
+                    {
+                        if (open != form)
+                        {
+                            open.Close();
+                            break;
+                        }
+                    }
+                };
+                timer.Start();
+                Raise(form, handler);
+            }
         }
     }
 }
