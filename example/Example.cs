@@ -194,7 +194,7 @@ namespace App.Example
                     quantizer.AddColor(pixel.R, pixel.G, pixel.B);
                 }
             }
-            Color[] table = quantizer.GetColorTable2();
+            Color[] table = quantizer.GetColorTable();
             Bitmap result = new Bitmap(image.Width, image.Height, PixelFormat.Format8bppIndexed);
             result.SetResolution(image.HorizontalResolution, image.VerticalResolution);
             ColorPalette palette = result.Palette;

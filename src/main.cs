@@ -826,16 +826,16 @@ namespace App
             }
             OctreeNode node = reducibleNodes[level];
             reducibleNodes[level] = node.nextReducible;
-            for (level = 0; level < 8; level++)
+            for (int child = 0; child < 8; child++)
             {
-                if (node.Children[level] != null)
+                if (node.Children[child] != null)
                 {
                     merged++;
-                    node.RedSum += node.Children[level].RedSum;
-                    node.GreenSum += node.Children[level].GreenSum;
-                    node.BlueSum += node.Children[level].BlueSum;
-                    node.PixelCount += node.Children[level].PixelCount;
-                    node.Children[level] = null;
+                    node.RedSum += node.Children[child].RedSum;
+                    node.GreenSum += node.Children[child].GreenSum;
+                    node.BlueSum += node.Children[child].BlueSum;
+                    node.PixelCount += node.Children[child].PixelCount;
+                    node.Children[child] = null;
                 }
             }
             node.IsLeaf = true;
@@ -848,7 +848,7 @@ namespace App
         /// Palette entries are leaf averages, numbered in stack order. GetPaletteIndex returns this
         /// numbering, so this must run first.
         /// </summary>
-        public Color[] GetColorTable2()
+        public Color[] GetColorTable()
         {
             if (leafCount == 0)
             {

@@ -16,7 +16,7 @@ namespace App.Tests
                 quantizer.AddColor(colour.R, colour.G, colour.B);
                 quantizer.AddColor(colour.R, colour.G, colour.B);
             }
-            Color[] table = quantizer.GetColorTable2();
+            Color[] table = quantizer.GetColorTable();
             Assert.Equal(3, table.Length);
             foreach (Color colour in colours)
             {
@@ -35,7 +35,7 @@ namespace App.Tests
                     quantizer.AddColor((byte)red, (byte)(255 - red), (byte)blue);
                 }
             }
-            Assert.InRange(quantizer.GetColorTable2().Length, 1, 8);
+            Assert.InRange(quantizer.GetColorTable().Length, 1, 8);
         }
 
         [Fact]
@@ -52,7 +52,7 @@ namespace App.Tests
             {
                 quantizer.AddColor(colour.R, colour.G, colour.B);
             }
-            Color[] table = quantizer.GetColorTable2();
+            Color[] table = quantizer.GetColorTable();
             Assert.InRange(table.Length, 1, 4);
             foreach (Color colour in colours)
             {
@@ -66,7 +66,7 @@ namespace App.Tests
             OctreeQuantizer quantizer = new OctreeQuantizer(256, 8);
             quantizer.AddColor(0, 0, 0);
             quantizer.AddColor(255, 255, 255);
-            Color[] table = quantizer.GetColorTable2();
+            Color[] table = quantizer.GetColorTable();
             byte index = quantizer.GetPaletteIndex(250, 250, 240);
             Assert.Equal(Color.White.ToArgb(), table[index].ToArgb());
             Assert.Equal(index, quantizer.Cache.Lookup(250u << 16 | 250u << 8 | 240u));
