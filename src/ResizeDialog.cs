@@ -46,10 +46,10 @@ namespace App {
         private const float CmPerPoint= 0.0352778f;  //0.0352778 cm/point
 
         private const float MinPixels= 4.0f;
-        private const float MaxPixels= (float)30000.0f;    //max width or height allowed in pixel
+        private const float MaxPixels= 30000.0f;    //max width or height allowed in pixel
 
         private const float MinResolution= 1.0f;
-        private const float MaxResolution= (float)3000.0f;   //max resolution allowed in pixel/inch 
+        private const float MaxResolution= 3000.0f;   //max resolution allowed in pixel/inch 
 
         private System.Windows.Forms.ToolTip MyToolTip = new ToolTip();
 
@@ -89,7 +89,7 @@ namespace App {
             MyToolTip.SetToolTip(this.txtResolution, "Range: [" + MinResolution + " to " + MaxResolution + " ]");
 
             //Initialize tools
-            _Ratio=(float)orgWidth/(float)orgHeight;
+            _Ratio=(float)orgWidth/orgHeight;
 
             txtWidth.Text=orgWidth.ToString();
             txtHeight.Text=orgHeight.ToString();
@@ -349,7 +349,7 @@ namespace App {
                 if (strResUnitOld == "pixels/inch")
                     nResolution = GetLocalizedFloat(float.Parse(txtResolution.Text));
                 else if (strResUnitOld == "pixels/cm")
-                    nResolution = GetLocalizedFloat(float.Parse(txtResolution.Text)) * 2.54f;
+                    nResolution = GetLocalizedFloat(float.Parse(txtResolution.Text)) * CmPerInch;
                 else
                     throw new Exception("Invalid resolution unit");                
 
@@ -360,11 +360,11 @@ namespace App {
                 } else if (nUnitOld == DimensionUnit.Inch) {
                     //do nothing
                 } else if (nUnitOld == DimensionUnit.Centimeter) {
-                    nWidth = nWidth * 0.393701f;    //converted to inches
-                    nHeight = nHeight * 0.393701f;
+                    nWidth = nWidth * InchPerCm;    //converted to inches
+                    nHeight = nHeight * InchPerCm;
                 } else if (nUnitOld == DimensionUnit.Point) {
-                    nWidth = nWidth * 0.013888889f; //converted to inches
-                    nHeight = nHeight * 0.013888889f;
+                    nWidth = nWidth * InchPerPoint; //converted to inches
+                    nHeight = nHeight * InchPerPoint;
                 } else
                     throw new Exception("Invalid dimention unit");
 
@@ -385,20 +385,20 @@ namespace App {
                     MyToolTip.SetToolTip(this.txtHeight,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
                 //nothing to do here, converted to inches earlier
                 } else if (nUnitOldNew == DimensionUnit.Centimeter) {
-                    nWidth = nWidth * 2.54f;    //convert to cm
-                    nHeight = nHeight * 2.54f;  //convert to cm
+                    nWidth = nWidth * CmPerInch;    //convert to cm
+                    nHeight = nHeight * CmPerInch;  //convert to cm
 
-                    nMinResolutionConv = GetLocalizedFloat(MinPixels/nResolution*2.54f); //pixel minimum to cm conversion
-                    nMaxResolutionConv = GetLocalizedFloat(MaxPixels/nResolution*2.54f);//pixel maximum to cm conversion
+                    nMinResolutionConv = GetLocalizedFloat(MinPixels/nResolution*CmPerInch); //pixel minimum to cm conversion
+                    nMaxResolutionConv = GetLocalizedFloat(MaxPixels/nResolution*CmPerInch);//pixel maximum to cm conversion
 
                     MyToolTip.SetToolTip(this.txtWidth,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
                     MyToolTip.SetToolTip(this.txtHeight,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
                 } else if (nUnitOldNew == DimensionUnit.Point) {
-                    nWidth = nWidth * 72.0f;    //convert to points
-                    nHeight = nHeight * 72.0f;  //convert to points
+                    nWidth = nWidth * PointPerInch;    //convert to points
+                    nHeight = nHeight * PointPerInch;  //convert to points
 
-                    nMinResolutionConv = GetLocalizedFloat(MinPixels/nResolution*72.0f); //pixel minimum to point conversion
-                    nMaxResolutionConv = GetLocalizedFloat(MaxPixels/nResolution*72.0f);//pixel maximum to point conversion
+                    nMinResolutionConv = GetLocalizedFloat(MinPixels/nResolution*PointPerInch); //pixel minimum to point conversion
+                    nMaxResolutionConv = GetLocalizedFloat(MaxPixels/nResolution*PointPerInch);//pixel maximum to point conversion
 
                     MyToolTip.SetToolTip(this.txtWidth,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
                     MyToolTip.SetToolTip(this.txtHeight,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
@@ -496,14 +496,14 @@ namespace App {
                 // can never exceed the inch limits.
                 if (_ResUnit == "pixels/inch" && strUnitNew == "pixels/cm") {
                     //multiply by 1inch/2.54cm
-                    nResNew = nResNew * 0.393701f;  //change unit to pixels/cm
+                    nResNew = nResNew * InchPerCm;  //change unit to pixels/cm
 
                     float nMaxRes = GetLocalizedFloat(1181.1029f);    //1181.1029 pixels/cm equivalent in pixels/inch
                     float nMinRes = GetLocalizedFloat(InchPerCm); //0.393701 pixels/cm equivalent in pixels/inch
                     MyToolTip.SetToolTip(this.txtResolution,"Range: [" + nMinRes + " to " + nMaxRes + "]");
                 } else if (_ResUnit == "pixels/cm" && strUnitNew == "pixels/inch") {
                     //convert number to inch res before verifying new res conversion can be too high
-                    nResNew = GetLocalizedFloat(nResNew * 2.54f);
+                    nResNew = GetLocalizedFloat(nResNew * CmPerInch);
 
                     if (nResNew < MinResolution || nResNew > MaxResolution)
                         throw new System.Exception("Resolution out of range");
@@ -533,7 +533,7 @@ namespace App {
                 if (_ResUnit == "pixels/inch") {
                     //do nothing
                 } else if (_ResUnit == "pixels/cm") {
-                    nResolution = GetLocalizedFloat(nResolution * 2.54f); //convert to inch resolution
+                    nResolution = GetLocalizedFloat(nResolution * CmPerInch); //convert to inch resolution
                 } else
                     throw new System.Exception("Invalid resolution unit");
 
@@ -542,9 +542,9 @@ namespace App {
                 } else if (_DimUnit == DimensionUnit.Inch) {
                     nDimension = (float)System.Math.Round(nDimension * nResolution);
                 } else if (_DimUnit == DimensionUnit.Centimeter) {
-                    nDimension = (float)System.Math.Round(nDimension * 0.393701f * nResolution);
+                    nDimension = (float)System.Math.Round(nDimension * InchPerCm * nResolution);
                 } else if (_DimUnit == DimensionUnit.Point) {
-                    nDimension = (float)System.Math.Round(nDimension * 0.013888889f * nResolution);
+                    nDimension = (float)System.Math.Round(nDimension * InchPerPoint * nResolution);
                 } else
                     throw new Exception("Invalid dimention unit");
                 return nDimension;
@@ -558,7 +558,7 @@ namespace App {
         /// becomes 14.222. The float result may still print with tiny binary residue.
         /// </summary>
         private float GetLocalizedFloat(float value) {
-            return (float)System.Math.Round(value*(float)1000.0f)/(float)1000.0f;
+            return (float)System.Math.Round(value*1000.0f)/1000.0f;
         }
 
         /// <summary>
@@ -641,7 +641,7 @@ namespace App {
             get {
                 float nRes = GetLocalizedFloat(float.Parse(txtResolution.Text));
                 if (_ResUnit == "pixels/inch") return (float)System.Math.Round(nRes);
-                else if (_ResUnit == "pixels/cm") return (float)System.Math.Round(nRes*2.54f);
+                else if (_ResUnit == "pixels/cm") return (float)System.Math.Round(nRes*CmPerInch);
                 else throw new Exception("Invalid resolution unit");
             }
         }
