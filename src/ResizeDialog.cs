@@ -331,25 +331,25 @@ namespace App {
             float nWidth=0;         // width before checking extra digit
             float nHeight=0;        // height before checking extra digit
             float nResolution=0;
-            float nMaxResolutionConv = 0;
-            float nMinResolutionConv = 0;   
+            float nMaxDimensionConv = 0;
+            float nMinDimensionConv = 0;   
             // The old unit comes from _DimUnit, since the combo box already shows the new
             // selection when SelectionChangeCommitted fires.
             DimensionUnit nUnitOld = _DimUnit;
             string strResUnitOld = null;
 
             try {
-                nWidth = GetLocalizedFloat(float.Parse(txtWidth.Text));
-                nHeight = GetLocalizedFloat(float.Parse(txtHeight.Text));
+                nWidth = RoundToThreeDecimals(float.Parse(txtWidth.Text));
+                nHeight = RoundToThreeDecimals(float.Parse(txtHeight.Text));
                 strResUnitOld = (string)cmbResolution.SelectedItem;
-                DimensionUnit nUnitOldNew = (DimensionUnit)cmbUnit.SelectedItem;
+                DimensionUnit nUnitNew = (DimensionUnit)cmbUnit.SelectedItem;
 
                 // Normalize to pixels/inch, e.g. 118.11 pixels/cm becomes 300 pixels/inch, so the
                 // inch-based conversions below apply.
                 if (strResUnitOld == "pixels/inch")
-                    nResolution = GetLocalizedFloat(float.Parse(txtResolution.Text));
+                    nResolution = RoundToThreeDecimals(float.Parse(txtResolution.Text));
                 else if (strResUnitOld == "pixels/cm")
-                    nResolution = GetLocalizedFloat(float.Parse(txtResolution.Text)) * CmPerInch;
+                    nResolution = RoundToThreeDecimals(float.Parse(txtResolution.Text)) * CmPerInch;
                 else
                     throw new Exception("Invalid resolution unit");                
 
@@ -369,46 +369,46 @@ namespace App {
                     throw new Exception("Invalid dimention unit");
 
                 //Convert inches into the new unit (if any) and move the decimal back, if any
-                if (nUnitOldNew == DimensionUnit.Pixel) {
+                if (nUnitNew == DimensionUnit.Pixel) {
                     nWidth = nWidth * nResolution;
                     nHeight = nHeight * nResolution;
 
                     MyToolTip.SetToolTip(this.txtWidth,"Range: [" + MinPixels + " to " + MaxPixels + "]");
                     MyToolTip.SetToolTip(this.txtHeight,"Range: [" + MinPixels + " to " + MaxPixels + "]");
-                } else if (nUnitOldNew == DimensionUnit.Inch) {
+                } else if (nUnitNew == DimensionUnit.Inch) {
                     // Tooltip bounds are the pixel limits expressed in the new unit, e.g. 4/72 =
                     // 0.056 to 30000/72 = 416.667 inches at 72 pixels/inch.
-                    nMinResolutionConv = GetLocalizedFloat(MinPixels/nResolution); //pixel minimum to inch conversion
-                    nMaxResolutionConv = GetLocalizedFloat(MaxPixels/nResolution);//pixel maximum to inch conversion
+                    nMinDimensionConv = RoundToThreeDecimals(MinPixels/nResolution); //pixel minimum to inch conversion
+                    nMaxDimensionConv = RoundToThreeDecimals(MaxPixels/nResolution);//pixel maximum to inch conversion
 
-                    MyToolTip.SetToolTip(this.txtWidth,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
-                    MyToolTip.SetToolTip(this.txtHeight,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
+                    MyToolTip.SetToolTip(this.txtWidth,"Range: [" + nMinDimensionConv + " to " + nMaxDimensionConv + "]");
+                    MyToolTip.SetToolTip(this.txtHeight,"Range: [" + nMinDimensionConv + " to " + nMaxDimensionConv + "]");
                 //nothing to do here, converted to inches earlier
-                } else if (nUnitOldNew == DimensionUnit.Centimeter) {
+                } else if (nUnitNew == DimensionUnit.Centimeter) {
                     nWidth = nWidth * CmPerInch;    //convert to cm
                     nHeight = nHeight * CmPerInch;  //convert to cm
 
-                    nMinResolutionConv = GetLocalizedFloat(MinPixels/nResolution*CmPerInch); //pixel minimum to cm conversion
-                    nMaxResolutionConv = GetLocalizedFloat(MaxPixels/nResolution*CmPerInch);//pixel maximum to cm conversion
+                    nMinDimensionConv = RoundToThreeDecimals(MinPixels/nResolution*CmPerInch); //pixel minimum to cm conversion
+                    nMaxDimensionConv = RoundToThreeDecimals(MaxPixels/nResolution*CmPerInch);//pixel maximum to cm conversion
 
-                    MyToolTip.SetToolTip(this.txtWidth,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
-                    MyToolTip.SetToolTip(this.txtHeight,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
-                } else if (nUnitOldNew == DimensionUnit.Point) {
+                    MyToolTip.SetToolTip(this.txtWidth,"Range: [" + nMinDimensionConv + " to " + nMaxDimensionConv + "]");
+                    MyToolTip.SetToolTip(this.txtHeight,"Range: [" + nMinDimensionConv + " to " + nMaxDimensionConv + "]");
+                } else if (nUnitNew == DimensionUnit.Point) {
                     nWidth = nWidth * PointPerInch;    //convert to points
                     nHeight = nHeight * PointPerInch;  //convert to points
 
-                    nMinResolutionConv = GetLocalizedFloat(MinPixels/nResolution*PointPerInch); //pixel minimum to point conversion
-                    nMaxResolutionConv = GetLocalizedFloat(MaxPixels/nResolution*PointPerInch);//pixel maximum to point conversion
+                    nMinDimensionConv = RoundToThreeDecimals(MinPixels/nResolution*PointPerInch); //pixel minimum to point conversion
+                    nMaxDimensionConv = RoundToThreeDecimals(MaxPixels/nResolution*PointPerInch);//pixel maximum to point conversion
 
-                    MyToolTip.SetToolTip(this.txtWidth,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
-                    MyToolTip.SetToolTip(this.txtHeight,"Range: [" + nMinResolutionConv + " to " + nMaxResolutionConv + "]");
+                    MyToolTip.SetToolTip(this.txtWidth,"Range: [" + nMinDimensionConv + " to " + nMaxDimensionConv + "]");
+                    MyToolTip.SetToolTip(this.txtHeight,"Range: [" + nMinDimensionConv + " to " + nMaxDimensionConv + "]");
                 } else
                     throw new Exception("Invalid dimention unit");
 
                 // convert to last entered unit, else to the nearest integer
-                if (nUnitOldNew != DimensionUnit.Pixel) {
-                    txtWidth.Text = GetLocalizedFloat(nWidth).ToString();
-                    txtHeight.Text = GetLocalizedFloat(nHeight).ToString();
+                if (nUnitNew != DimensionUnit.Pixel) {
+                    txtWidth.Text = RoundToThreeDecimals(nWidth).ToString();
+                    txtHeight.Text = RoundToThreeDecimals(nHeight).ToString();
                 } else {
                     // Pixel values are shown as whole numbers, because the key filter forbids '.'
                     // in pixel mode.
@@ -418,7 +418,7 @@ namespace App {
 
                 // The unit is committed only after both boxes hold text in that unit. A failure
                 // above leaves the old unit and the old text together.
-                _DimUnit=nUnitOldNew;
+                _DimUnit=nUnitNew;
 
                 /* verify this after new values come in */
                 // need this to verify new width and height
@@ -438,7 +438,7 @@ namespace App {
         private void OnWidthValidating(object sender, System.ComponentModel.CancelEventArgs e) {
             /* Values must be in pixel before assigning to width */
             try {
-                float nWidth = GetLocalizedFloat(float.Parse(txtWidth.Text));
+                float nWidth = RoundToThreeDecimals(float.Parse(txtWidth.Text));
                 nWidth = ConvertDimToPixel(nWidth);
 
                 if (nWidth<MinPixels || nWidth>MaxPixels)
@@ -453,7 +453,7 @@ namespace App {
         private void OnHeightValidating(object sender, System.ComponentModel.CancelEventArgs e) {
             /* Values must be in pixel before assigning */
             try {
-                float fHeight=GetLocalizedFloat(float.Parse(txtHeight.Text));
+                float fHeight=RoundToThreeDecimals(float.Parse(txtHeight.Text));
                 fHeight=ConvertDimToPixel(fHeight);                
 
                 if (fHeight<MinPixels || fHeight>MaxPixels)
@@ -467,7 +467,7 @@ namespace App {
 
         private void OnResolutionValidating (object sender, System.ComponentModel.CancelEventArgs e) {
             try {
-                float nRes = GetLocalizedFloat(float.Parse(txtResolution.Text));
+                float nRes = RoundToThreeDecimals(float.Parse(txtResolution.Text));
                 
                 // In pixels/cm the bounds are the pixels/inch limits divided by 2.54: 1/2.54 =
                 // 0.394 and 3000/2.54 = 1181.103.
@@ -475,8 +475,8 @@ namespace App {
                     if (nRes < MinResolution || nRes > MaxResolution)
                         throw new System.Exception("Range: [" + MinResolution + " to " + MaxResolution + " ]");
                 } else if (_ResUnit == "pixels/cm") {
-                    float nMaxRes = GetLocalizedFloat(1181.1029f);    //1181.1029 pixels/cm equivalent in pixels/inch
-                    float nMinRes = GetLocalizedFloat(InchPerCm); //0.393701 pixels/cm equivalent in pixels/inch
+                    float nMaxRes = RoundToThreeDecimals(1181.1029f);    //1181.1029 pixels/cm equivalent in pixels/inch
+                    float nMinRes = RoundToThreeDecimals(InchPerCm); //0.393701 pixels/cm equivalent in pixels/inch
                     if (nRes < nMinRes || nRes > nMaxRes)
                         throw new Exception("Range: [" + nMinRes + " to " + nMaxRes + " ]");
                 }
@@ -490,7 +490,7 @@ namespace App {
         private void OnResolutionUnitChanged(object sender, System.EventArgs e) {
             try {
                 string strUnitNew = (string)cmbResolution.SelectedItem;
-                float nResNew = GetLocalizedFloat(float.Parse(txtResolution.Text));
+                float nResNew = RoundToThreeDecimals(float.Parse(txtResolution.Text));
 
                 // Example: 300 pixels/inch times 0.393701 gives 118.11 pixels/cm. Going this way
                 // can never exceed the inch limits.
@@ -498,12 +498,12 @@ namespace App {
                     //multiply by 1inch/2.54cm
                     nResNew = nResNew * InchPerCm;  //change unit to pixels/cm
 
-                    float nMaxRes = GetLocalizedFloat(1181.1029f);    //1181.1029 pixels/cm equivalent in pixels/inch
-                    float nMinRes = GetLocalizedFloat(InchPerCm); //0.393701 pixels/cm equivalent in pixels/inch
+                    float nMaxRes = RoundToThreeDecimals(1181.1029f);    //1181.1029 pixels/cm equivalent in pixels/inch
+                    float nMinRes = RoundToThreeDecimals(InchPerCm); //0.393701 pixels/cm equivalent in pixels/inch
                     MyToolTip.SetToolTip(this.txtResolution,"Range: [" + nMinRes + " to " + nMaxRes + "]");
                 } else if (_ResUnit == "pixels/cm" && strUnitNew == "pixels/inch") {
                     //convert number to inch res before verifying new res conversion can be too high
-                    nResNew = GetLocalizedFloat(nResNew * CmPerInch);
+                    nResNew = RoundToThreeDecimals(nResNew * CmPerInch);
 
                     if (nResNew < MinResolution || nResNew > MaxResolution)
                         throw new System.Exception("Resolution out of range");
@@ -511,7 +511,7 @@ namespace App {
                     MyToolTip.SetToolTip(this.txtResolution,"Range: [" + MinResolution + " to " + MaxResolution + "]");
                 }
 
-                txtResolution.Text= GetLocalizedFloat(nResNew).ToString(); 
+                txtResolution.Text= RoundToThreeDecimals(nResNew).ToString(); 
                 // _ResUnit changes only after the text is converted, so the catch can restore the
                 // matching selection.
                 _ResUnit=strUnitNew;
@@ -529,11 +529,11 @@ namespace App {
             try {
                 // The resolution is brought to pixels/inch first because every dimension
                 // conversion below goes through inches.
-                float nResolution = GetLocalizedFloat(float.Parse(txtResolution.Text));
+                float nResolution = RoundToThreeDecimals(float.Parse(txtResolution.Text));
                 if (_ResUnit == "pixels/inch") {
                     //do nothing
                 } else if (_ResUnit == "pixels/cm") {
-                    nResolution = GetLocalizedFloat(nResolution * CmPerInch); //convert to inch resolution
+                    nResolution = RoundToThreeDecimals(nResolution * CmPerInch); //convert to inch resolution
                 } else
                     throw new System.Exception("Invalid resolution unit");
 
@@ -557,7 +557,7 @@ namespace App {
         /// Rounds to three decimals so converted values stay short in the text boxes, e.g. 14.2222
         /// becomes 14.222. The float result may still print with tiny binary residue.
         /// </summary>
-        private float GetLocalizedFloat(float value) {
+        private float RoundToThreeDecimals(float value) {
             return (float)System.Math.Round(value*1000.0f)/1000.0f;
         }
 
@@ -577,7 +577,7 @@ namespace App {
         private void OnWidthKeyUp(object sender, System.Windows.Forms.KeyEventArgs e) {
             try {
                 if (chkAspect.Checked==true) {
-                    float f=GetLocalizedFloat(float.Parse(txtWidth.Text) / _Ratio);
+                    float f=RoundToThreeDecimals(float.Parse(txtWidth.Text) / _Ratio);
                     DimensionUnit dimUnit=(DimensionUnit)cmbUnit.SelectedItem;
                     if (dimUnit==DimensionUnit.Pixel) {
                         txtHeight.Text=((int)(Math.Round(f))).ToString();
@@ -602,7 +602,7 @@ namespace App {
         private void OnHeightKeyUp(object sender, System.Windows.Forms.KeyEventArgs e) {
             try {
                 if (chkAspect.Checked==true) {
-                    float f=GetLocalizedFloat(float.Parse(txtHeight.Text) * _Ratio);
+                    float f=RoundToThreeDecimals(float.Parse(txtHeight.Text) * _Ratio);
                     DimensionUnit dimUnit=(DimensionUnit)cmbUnit.SelectedItem;
                     if (dimUnit==DimensionUnit.Pixel) {
                         txtWidth.Text=((int)(Math.Round(f))).ToString();
@@ -639,7 +639,7 @@ namespace App {
         /// </summary>
         public float	NewResolution {
             get {
-                float nRes = GetLocalizedFloat(float.Parse(txtResolution.Text));
+                float nRes = RoundToThreeDecimals(float.Parse(txtResolution.Text));
                 if (_ResUnit == "pixels/inch") return (float)System.Math.Round(nRes);
                 else if (_ResUnit == "pixels/cm") return (float)System.Math.Round(nRes*CmPerInch);
                 else throw new Exception("Invalid resolution unit");
