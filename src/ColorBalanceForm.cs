@@ -48,12 +48,12 @@ namespace App
     new_picbox_width=picboxAfter.ClientSize.Width;
     // Fit the preview inside the box while keeping the aspect ratio: a 1000x500 image in a
     // 400-wide client area gives 400x200.
-    new_picbox_height=(int)Math.Round((float)new_picbox_width*((float)BMP.Height/(float)BMP.Width));
+    new_picbox_height=(int)Math.Round(new_picbox_width*((float)BMP.Height/BMP.Width));
    }
    else
    {//рисунок вертикально расположен, больше в высоту, меньше в ширину
     new_picbox_height=picboxAfter.ClientSize.Height;
-    new_picbox_width=(int)Math.Round((float)new_picbox_height*((float)BMP.Width/(float)BMP.Height));
+    new_picbox_width=(int)Math.Round(new_picbox_height*((float)BMP.Width/BMP.Height));
    }
    picboxAfter.ClientSize=new Size(new_picbox_width,new_picbox_height);
    BMPimage=new Bitmap(BMP,new_picbox_width,new_picbox_height);
@@ -140,7 +140,7 @@ namespace App
    // Detach the bitmap before disposing it so the picture box never paints a disposed image.
    picboxAfter.Image=null;
    if (BMPafter != null)
-	   ((Bitmap)BMPafter).Dispose();
+	   BMPafter.Dispose();
    // Start from the unadjusted scaled copy every time so changes replace each other instead of
    // stacking.
    BMPafter=new Bitmap(BMPimage);

@@ -156,8 +156,8 @@ namespace App
                         result.Palette = source.Palette;
                         for (int y = top, row = 0; y <= bottom; ++y, ++row)
                         {
-                            byte* src = (byte*)((byte*)sourceData.Scan0 + y * sourceData.Stride + left);
-                            byte* dst = (byte*)((byte*)resultData.Scan0 + (y - top) * resultData.Stride);
+                            byte* src = (byte*)sourceData.Scan0 + y * sourceData.Stride + left;
+                            byte* dst = (byte*)resultData.Scan0 + (y - top) * resultData.Stride;
                             for (int x = left; x <= right; ++x)
                             {
                                 *dst = *src;
@@ -352,13 +352,13 @@ namespace App
             byte[] table = new byte[256];
             for (int i = 0; i < 256; i++)
             {
-                int value = Convert.ToInt32(Math.Round((double)
+                int value = Convert.ToInt32(Math.Round(
                                                    (factor * (i - 128) + 128 + brightness)));
                 // Large brightness or contrast pushes results past the byte range, so they are
                 // clamped to 0..255.
-                if (value > 255)
+                if (value > MaxChannelValue)
                 {
-                    value = 255;
+                    value = MaxChannelValue;
                 }
                 if (value < 0)
                 {
@@ -378,7 +378,7 @@ namespace App
             byte[] table = new byte[256];
             for (int i = 0; i < 256; i++)
             {
-                table[i] = (byte)(255 - i);
+                table[i] = (byte)(MaxChannelValue - i);
             }
             ApplyLookupTable(bitmap, table);
         }
@@ -398,9 +398,9 @@ namespace App
                 // non-negative base never gives a negative power.
                 int value = (int)System.Math.Floor(255.0 *
                                                System.Math.Pow(i / 255.0F, 1.0F / gamma) + 0.5);
-                if (value > 255)
+                if (value > MaxChannelValue)
                 {
-                    value = 255;
+                    value = MaxChannelValue;
                 }
                 table[i] = (byte)value;
             }
